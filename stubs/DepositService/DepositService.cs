@@ -52,12 +52,8 @@ namespace DepositService
         static List<string> Filas(string pStProveedor)
         {
             List<string> L_Filas;
-            if (!g_proveedores.TryGetValue(pStProveedor, out L_Filas))
-            {
-                L_Filas = new List<string>();
-                g_proveedores[pStProveedor] = L_Filas;
-            }
-            return L_Filas;
+            g_proveedores.TryGetValue(pStProveedor, out L_Filas);
+            return L_Filas ?? new List<string>();
         }
 
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
@@ -83,6 +79,7 @@ namespace DepositService
             lock (g_proveedores)
             {
                 List<string> L_Filas = Filas(ProviderName);
+                g_proveedores[ProviderName] = L_Filas;
                 foreach (string L_Fila in Convert.ToString(Delta).Split('\n'))
                 {
                     if (L_Filas.Contains(L_Fila))

@@ -3,7 +3,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
-using KBiDepccBD;
 using Xunit;
 
 namespace KBiDepccBD.Tests
@@ -22,7 +21,7 @@ namespace KBiDepccBD.Tests
             Host = DepositService.DepositService.Iniciar(Puerto);
         }
 
-        public static int PuertoLibre()
+        static int PuertoLibre()
         {
             TcpListener L_Escucha = new TcpListener(IPAddress.Loopback, 0);
             L_Escucha.Start();
