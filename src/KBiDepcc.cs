@@ -83,14 +83,19 @@ namespace KBiDepccBD
 
             ServiceWrapper<IDepositService> wrapper = new ServiceWrapper<IDepositService>(valueA, valueB);
 
+            // The channel being replaced, left broken by a reconnect, is released first.
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = wrapper.Channel;
 
         }
 
         /// <summary>
-        /// Calls the service and hands the result back to the COM client. On a transport failure or
-        /// timeout it reconnects and tries once more. A failure in that second attempt is not
-        /// caught here.
+        /// Calls the service and hands the result back to the COM client. On a transport failure it
+        /// reconnects and tries once more. A failure in that second attempt is not caught here. A
+        /// timeout is not retried, as the server may already have applied the delta.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -131,16 +136,7 @@ namespace KBiDepccBD
             }
             catch (TimeoutException e)
             {
-                InicializaServer();
-                object AS_ApplyUpdatesRet = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (AS_ApplyUpdatesRet == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return AS_ApplyUpdatesRet;
-                }
+                throw new COMException(e.GetType().FullName + Message);
             }
             catch (Exception exe)
             {
@@ -601,7 +597,8 @@ namespace KBiDepccBD
 
         /// <summary>
         /// Unlike the other methods in this region, EjecutarSQL reconnects and retries once after a
-        /// transport failure or timeout.
+        /// transport failure. A timeout is not retried, as the server may already have run the
+        /// statement.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -630,12 +627,7 @@ namespace KBiDepccBD
             }
             catch (TimeoutException e)
             {
-                InicializaServer();
-                object[] pDataOUTWCF; object[] L_Data; int liRes;
-                L_Data = (object[])pDataIN;
-                liRes = com.EjecutarSQL(L_Data, out pDataOUTWCF, out pStError);
-                pDataOUT = pDataOUTWCF;
-                return liRes;
+                throw new COMException(e.GetType().FullName + "  " + Message);
             }
             catch (Exception exe)
             {
@@ -666,7 +658,21 @@ namespace KBiDepccBD
                 if (channel.State == CommunicationState.Faulted)
                     channel.Abort();//aborta en el caso de una falla del canal
                 else
-                    channel.Close();
+                {
+                    // A Close that fails leaves the channel open, so it is aborted instead.
+                    try
+                    {
+                        channel.Close();
+                    }
+                    catch (CommunicationException)
+                    {
+                        channel.Abort();
+                    }
+                    catch (TimeoutException)
+                    {
+                        channel.Abort();
+                    }
+                }
 
             }
         }

@@ -272,7 +272,7 @@ namespace KBiDepccBD.Tests
         {
             using (Servidor L_Propio = new Servidor())
             {
-                KBiDepcc[] L_Clientes = new KBiDepcc[5];
+                KBiDepcc[] L_Clientes = new KBiDepcc[6];
                 for (int i = 0; i < L_Clientes.Length; i++)
                 {
                     L_Clientes[i] = Conectar(L_Propio, "eva");
@@ -286,13 +286,15 @@ namespace KBiDepccBD.Tests
                 L_Clientes[4].ProgramLogin(new object[] { "eva", "" }, out L_DataOut, out L_Error);
 
                 L_Propio.Reiniciar();
+                // A timed-out update or statement may have run on the server already, so neither is
+                // sent again: the row 2;Eva is not written.
+                Assert.EndsWith("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", Assert.Throws<COMException>(() => L_Clientes[5].AS_ApplyUpdates("RECONNECT", "2;Eva", -1, out liRegistros, ref L_OwnerData)).Message);
                 Assert.Equal("1;Eva", L_Clientes[0].AS_GetRecords("RECONNECT", -1, out liRegistros, 0, null, ref L_Params, ref L_OwnerData));
-                Assert.Equal(0, L_Clientes[1].EjecutarSQL(new object[] { "SELECT 1" }, out L_DataOut, out L_Error));
-                Assert.Equal(new object[] { "SELECT 1", "eva" }, (object[])L_DataOut);
+                Assert.EndsWith("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", Assert.Throws<COMException>(() => L_Clientes[1].EjecutarSQL(new object[] { "SELECT 1" }, out L_DataOut, out L_Error)).Message);
                 Assert.EndsWith("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", Assert.Throws<COMException>(() => L_Clientes[2].Generic(new object[] { "x" }, out L_DataOut)).Message);
                 Assert.Throws<COMException>(() => L_Clientes[3].AS_Execute("RECONNECT", "1;Eva", ref L_Params, ref L_OwnerData));
                 // The last login was refused, so the reconnect's login is refused with its text.
-                Assert.Equal("Usuario y clave son obligatorios", Assert.Throws<COMException>(() => L_Clientes[4].EjecutarSQL(new object[] { "SELECT 1" }, out L_DataOut, out L_Error)).Message);
+                Assert.Equal("Usuario y clave son obligatorios", Assert.Throws<COMException>(() => L_Clientes[4].AS_GetRecords("RECONNECT", -1, out liRegistros, 0, null, ref L_Params, ref L_OwnerData)).Message);
             }
         }
 
