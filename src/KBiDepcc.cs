@@ -118,7 +118,7 @@ namespace KBiDepccBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException e)
+            catch (CommunicationException)
             {
                 // FaultException derives from CommunicationException, so it has to stay in the
                 // first catch. A fault the service reports is turned into a COM error and not
@@ -191,7 +191,7 @@ namespace KBiDepccBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException e)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 // The retry reuses LarParams, which the failed call may already have changed
@@ -202,7 +202,7 @@ namespace KBiDepccBD
 
                 return AS_GetRecordsRet;
             }
-            catch (TimeoutException e)
+            catch (TimeoutException)
             {
                 InicializaServer();
                 object AS_GetRecordsRet = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref LarParams, ref OwnerData);
@@ -243,7 +243,7 @@ namespace KBiDepccBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException e)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_DataRequest(ProviderName, L_Data);
@@ -273,7 +273,7 @@ namespace KBiDepccBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException e)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetProviderNames();
@@ -300,7 +300,7 @@ namespace KBiDepccBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException e)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
@@ -328,7 +328,7 @@ namespace KBiDepccBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException e)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
@@ -614,7 +614,7 @@ namespace KBiDepccBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException e)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 object[] pDataOUTWCF; object[] L_Data; int liRes;
