@@ -546,8 +546,7 @@ namespace KBiDepccBD
             try
             {
                 object[] L_Data = (object[])pDataIN;
-                int liRes = com.GenerarRMT(L_Data);
-                return liRes;
+                return com.GenerarRMT(L_Data);
             }
             catch (FaultException ex)
             {
